@@ -129,9 +129,9 @@ namespace ExcelReplacer
                 foreach (Range item in sheet.UsedRange.Cells)
                 {
                     var val = item.Value;
-                    // Only string values are trimmed. Numbers, dates and empty cells keep their
-                    // original value and type.
-                    if (val != null && val is string)
+                    // Only string values are trimmed. Numbers, dates, empty cells and formulas keep
+                    // their original value and type.
+                    if (val != null && val is string && !item.HasFormula)
                     {
                         string str = val;
                         item.Value = str.Trim();

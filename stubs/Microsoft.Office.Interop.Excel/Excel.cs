@@ -139,8 +139,15 @@ namespace Microsoft.Office.Interop.Excel
                     default: return null;
                 }
             }
-            set { _cells[0].SetCellValue((string)value); }
+            // As in Excel, a value put in a formula cell takes the formula's place.
+            set
+            {
+                _cells[0].SetCellType(CellType.Blank);
+                _cells[0].SetCellValue((string)value);
+            }
         }
+
+        public bool HasFormula => _cells[0].CellType == CellType.Formula;
 
         // Excel's find syntax: "*" is any run of characters, "?" one character, and "~" makes the next
         // character literal. The replacement is literal. Each match inside a text cell is replaced.
