@@ -50,9 +50,9 @@ namespace DelCodeDuplicates
         {
             var text = new StringBuilder();
 
-            var d0 = new DirectoryInfo(fullPath);
-            var files0 = d0.GetFiles("*.xml", SearchOption.TopDirectoryOnly);
-            foreach (var file in files0)
+            var dir = new DirectoryInfo(fullPath);
+            var files = dir.GetFiles("*.xml", SearchOption.TopDirectoryOnly);
+            foreach (var file in files)
             {
                 text.AppendLine(file.Name);
                 var doc = XDocument.Load(file.FullName);
@@ -76,9 +76,9 @@ namespace DelCodeDuplicates
 
         private static void PrepareSync(string fullPath)
         {
-            var d0 = new DirectoryInfo(fullPath);
-            var files0 = d0.GetFiles("*.xml", SearchOption.TopDirectoryOnly);
-            foreach (var file in files0)
+            var dir = new DirectoryInfo(fullPath);
+            var files = dir.GetFiles("*.xml", SearchOption.TopDirectoryOnly);
+            foreach (var file in files)
             {
                 var doc = XDocument.Load(file.FullName);
                 // This selects tables where at least one field or sourcefield carries more than
