@@ -164,10 +164,10 @@ namespace DelCodeDuplicates
                 // Only tables with no readonly attribute at all are taken here, so
                 // readonly="false" is excluded. Names are compared without regard to case, and a
                 // field without a name attribute throws.
-                tables = doc.Root.Elements("tables").First().Elements("table").Where(table => table.Attribute("readonly") == null && table.Element("fields").Elements("field").Any(field => field.Attribute("name").Value.ToString().ToLower() == "istotal"));
+                tables = doc.Root.Elements("tables").First().Elements("table").Where(table => table.Attribute("readonly") == null && table.Element("fields").Elements("field").Any(field => field.Attribute("name").Value.ToLower() == "istotal"));
                 foreach (var table in tables)
                 {
-                    var field = table.Element("fields").Elements("field").FirstOrDefault(f => f.Attribute("name").Value.ToString().ToLower() == "istotal");
+                    var field = table.Element("fields").Elements("field").FirstOrDefault(f => f.Attribute("name").Value.ToLower() == "istotal");
                     // One attribute instance is added to both fields. When the attribute already
                     // has a parent, Add clones it, so each field gets its own copy.
                     var attribute = new XAttribute("syncKey", true);
@@ -176,7 +176,7 @@ namespace DelCodeDuplicates
                         field.Add(attribute);
                     }
 
-                    var fieldKey = table.Element("fields").Elements("field").FirstOrDefault(f => f.Attribute("name").Value.ToString().ToLower() == "strkey");
+                    var fieldKey = table.Element("fields").Elements("field").FirstOrDefault(f => f.Attribute("name").Value.ToLower() == "strkey");
                     if (fieldKey != null && fieldKey.Attribute("syncKey") == null)
                     {
                         fieldKey.Add(attribute);
